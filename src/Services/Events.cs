@@ -12,7 +12,6 @@ using log4net;
 using SelvaRia.PublicSafety.MobileResponder.Security;
 using System.ServiceModel.Web;
 using SelvaRia.Services.Common.MultipartParser;
-using SelvaRia.PublicSafety.MobileResponder.DataContracts.Web;
 using System.Globalization;
 using SelvaRia.PublicSafety.MobileResponder.Configuration;
 using System.ServiceModel.Activation;
@@ -28,7 +27,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<AgencyEvent>> GetActiveEvents()
         {
 
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             List<AgencyEvent> agencyEvents = MobileInteroperabilityController.Instance.EventsCommands.GetNearbyEvents(credentials);
             logger.InfoFormat("Active Events for unit {0} returned {1} results", credentials, agencyEvents.Count);
             return new Result<List<AgencyEvent>>(agencyEvents);
@@ -43,7 +42,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result CloseEvent(string dispositionCode, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             logger.InfoFormat("Closing event for Unit {0} with following comments: ", credentials.UnitId, comments);
             MobileInteroperabilityController.Instance.EventsCommands.Close(credentials, dispositionCode, comments);
             return new Result();
@@ -52,7 +51,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result ReturnEvent(string comments)
         {
 
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             logger.InfoFormat("Returning event for Unit {0}: ", credentials.UnitId);
             MobileInteroperabilityController.Instance.EventsCommands.Preempt(credentials, comments);
             return new Result();
@@ -60,7 +59,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result AddComments(string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);           
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);           
             logger.InfoFormat("Adding event comments for Unit {0}: ", credentials.UnitId);
             MobileInteroperabilityController.Instance.EventsCommands.AddComments(credentials, comments);
             return new Result();
@@ -68,7 +67,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result AttachMedia(Stream data)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);     
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);     
             logger.InfoFormat("Attaching media to event for Unit {0}: ", credentials.UnitId);
             
             var parser = new MultipartFormDataParser(data);
@@ -88,13 +87,13 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<List<EventType>> GetEventTypes()
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);     
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);     
             return MobileInteroperabilityController.Instance.EventsCommands.GetEventTypes(credentials.AgencyId);
         }
 
         public Result CreateEvent(string eventType, string eventSubType, string comment, string patientName, string age, string months, string sex, string originEvent, string latitude, string longitude)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
 
             CultureInfo provider = new CultureInfo("en-US");
             
@@ -120,7 +119,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result CreateFieldEventBasic(string unitId, string eventType, string eventSubType, string comment, string patientName, string age, string months, string sex, string originEvent, string callerPhone, string latitude, string longitude)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
 
             CultureInfo provider = new CultureInfo("en-US");
 
@@ -151,7 +150,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<AgencyEvent>> GetDispatchedEvents()
         {
 
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             List<AgencyEvent> agencyEvents = MobileInteroperabilityController.Instance.EventsCommands.GetDispatchedEvents(credentials);
             logger.InfoFormat("Dispatched Events (12 hours) for unit {0} returned {1} results", credentials, agencyEvents.Count);
             return new Result<List<AgencyEvent>>(agencyEvents);
@@ -160,7 +159,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<String> GetLatLonHospital(string hospitalName)
         {
 
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             string latlon = MobileInteroperabilityController.Instance.EventsCommands.GetLatLonHospital(hospitalName);
             logger.InfoFormat("Return latitude and longitude {0}", latlon);
             return new Result<String>(latlon);
@@ -168,7 +167,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<DispatchedRadio>> GetOperatorRadio(string num_1)
         {
 
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             List<DispatchedRadio> radio = MobileInteroperabilityController.Instance.EventsCommands.GetOperatorRadio(num_1);
             logger.InfoFormat("Return operator radio: ", radio);
             return new Result<List<DispatchedRadio>>(radio);

@@ -11,11 +11,9 @@ using SelvaRia.PublicSafety.MobileResponder.Security;
 using System.ServiceModel.Web;
 using System.Reflection;
 using SelvaRia.Services.Common.MultipartParser;
-using SelvaRia.PublicSafety.MobileResponder.DataContracts.Web;
 using SelvaRia.PublicSafety.MobileResponder.Configuration;
 using Newtonsoft.Json;
 using System.ServiceModel.Activation;
-using SelvaRia.PublicSafety.MobileResponder.Business.Entities.Commands;
 using System.Data.SqlClient;
 
 namespace SelvaRia.PublicSafety.MobileResponder.Services
@@ -27,7 +25,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result Acknowledge(long? backDate, string comments)
         {
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
         
             MobileInteroperabilityController.Instance.UnitsCommands.Acknowledge(credentials, comments);
             return new Result();
@@ -35,41 +33,41 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result Enroute(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
            MobileInteroperabilityController.Instance.UnitsCommands.Enroute(credentials, comments);
             return new Result();
         }
 
         public Result Arrive(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
            MobileInteroperabilityController.Instance.UnitsCommands.Arrive(credentials, comments);
             return new Result();
         }
 
         public Result Transport(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             MobileInteroperabilityController.Instance.UnitsCommands.Transport(credentials, comments);
             return new Result();
         }
 
         public Result TransportArrive(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
            MobileInteroperabilityController.Instance.UnitsCommands.TransportArrive(credentials, comments);
             return new Result();
         }
 
         public Result OutOfService(string code, string comments, long? backDate)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
            MobileInteroperabilityController.Instance.UnitsCommands.OutOfService(credentials, code, comments);
             return new Result();
         }
         public Result IntoService(string code, string comments, long? backDate)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
            MobileInteroperabilityController.Instance.UnitsCommands.IntoService(credentials, comments);
             return new Result();
         }
@@ -77,21 +75,21 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result Available(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             MobileInteroperabilityController.Instance.UnitsCommands.Available(credentials, comments);
             return new Result();
         }
 
         public Result Emergency()
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             MobileInteroperabilityController.Instance.UnitsCommands.Emergency(credentials);
             return new Result();
         }
 
         public Result Redirect(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
 
             MobileInteroperabilityController.Instance.UnitsCommands.Redirect(credentials, comments);
             return new Result();
@@ -99,7 +97,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result TransArrive2(long? backDate, string comments)
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
 
             MobileInteroperabilityController.Instance.UnitsCommands.TransArrive2(credentials, comments);
             return new Result();
@@ -107,7 +105,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         
         public Result<List<Unit>> GetActiveUnits()
         {
-            var credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             List<Unit> units = MobileInteroperabilityController.Instance.UnitsCommands.GetNearbyUnits(credentials);
             logger.DebugFormat("Active Units for unit {0} returned {1} results", credentials.UnitId, units.Count);
             return new Result<List<Unit>>(units);
@@ -115,7 +113,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<Unit> GetUnit() 
         {
-            Credentials credentials = MobileToken.RequestTokenData<Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             Unit unit = MobileInteroperabilityController.Instance.UnitsCommands.GetUnit(credentials, (string)null);
             logger.DebugFormat("Forced Unit Data Updated: Unit {0} returned data. ", credentials.UnitId); 
             return new Result<Unit>(unit);

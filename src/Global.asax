@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="SelvaRia.PublicSafety.MobileResponder.Global" Language="C#" %>
