@@ -62,11 +62,14 @@ namespace SelvaRia.PublicSafety.MobileResponder.Stubs
             endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new JsonErrorHandler());
         }
 
-        internal static Message CreateJsonMessage(MessageVersion version, JObject body)
+        internal static Message CreateJsonMessage(MessageVersion version, JObject body, HttpStatusCode status = HttpStatusCode.OK)
         {
             var reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body.ToString(Newtonsoft.Json.Formatting.None)), XmlDictionaryReaderQuotas.Max);
             var message = Message.CreateMessage(version, null, reader);
             message.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            var response = new HttpResponseMessageProperty { StatusCode = status };
+            response.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+            message.Properties[HttpResponseMessageProperty.Name] = response;
             return message;
         }
     }
@@ -106,7 +109,6 @@ namespace SelvaRia.PublicSafety.MobileResponder.Stubs
 
         public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
         {
-            WebOperationContext.Current.OutgoingResponse.ContentType = "application/json";
             return JsonWebHttpBehavior.CreateJsonMessage(messageVersion, new JObject { { operation.Name + "Result", result == null ? JValue.CreateNull() : JToken.FromObject(result) } });
         }
     }
@@ -126,8 +128,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Stubs
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            fault = JsonWebHttpBehavior.CreateJsonMessage(version, new JObject { { "Message", error.Message } });
-            fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = HttpStatusCode.InternalServerError });
+            fault = JsonWebHttpBehavior.CreateJsonMessage(version, new JObject { { "Message", error.Message } }, HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -24,6 +24,7 @@ static class Api
             request.Headers.Add("Token", token);
         }
         using var response = await Http.SendAsync(request);
+        Assert.Equal("application/json", response.Content.Headers.ContentType?.MediaType);
         return ((int)response.StatusCode, JsonNode.Parse(await response.Content.ReadAsStringAsync()));
     }
 

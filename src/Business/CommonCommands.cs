@@ -45,8 +45,11 @@ namespace SelvaRia.PublicSafety.MobileResponder.Business
         /// </summary>
         public List<Destination> GetPersonDestinations(string userId)
         {
-            return controller.Execute(cad => cad.Personnel.Where(p => p.AgencyId == AgencyOf(cad, userId))
-                .Select(p => new Destination { Id = p.UserId, Name = p.Name, Type = "PERSON" }).ToList());
+            return controller.Execute(cad =>
+            {
+                string agencyId = AgencyOf(cad, userId);
+                return cad.Personnel.Where(p => p.AgencyId == agencyId).Select(p => new Destination { Id = p.UserId, Name = p.Name, Type = "PERSON" }).ToList();
+            });
         }
 
         /// <summary>
@@ -54,8 +57,11 @@ namespace SelvaRia.PublicSafety.MobileResponder.Business
         /// </summary>
         public List<Destination> GetTerminalDestinations(string userId)
         {
-            return controller.Execute(cad => cad.Units.Where(u => u.AgencyId == AgencyOf(cad, userId))
-                .Select(u => new Destination { Id = u.Id, Name = u.Id, Type = "TERMINAL" }).ToList());
+            return controller.Execute(cad =>
+            {
+                string agencyId = AgencyOf(cad, userId);
+                return cad.Units.Where(u => u.AgencyId == agencyId).Select(u => new Destination { Id = u.Id, Name = u.Id, Type = "TERMINAL" }).ToList();
+            });
         }
 
         /// <summary>
@@ -63,8 +69,11 @@ namespace SelvaRia.PublicSafety.MobileResponder.Business
         /// </summary>
         public List<Destination> GetGroupDestinations(string userId)
         {
-            return controller.Execute(cad => cad.Groups.Where(g => g.AgencyId == AgencyOf(cad, userId))
-                .Select(g => new Destination { Id = g.Id, Name = g.Name, Type = "GROUP" }).ToList());
+            return controller.Execute(cad =>
+            {
+                string agencyId = AgencyOf(cad, userId);
+                return cad.Groups.Where(g => g.AgencyId == agencyId).Select(g => new Destination { Id = g.Id, Name = g.Name, Type = "GROUP" }).ToList();
+            });
         }
 
         private static string AgencyOf(CadSystem cad, string userId)
