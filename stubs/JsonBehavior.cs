@@ -3,11 +3,9 @@
 // parameter, writes __type hints and dies on a fault. Registered in Web.config as <monoJson/>.
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
-using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
