@@ -14,7 +14,7 @@ public class EventsTests
     };
 
     static async Task<JsonNode> CurrentEvent(string token) =>
-        (await Call("Events/GetEventById", new { agencyEventId = (string)(await Unit(token))["CurrentEventId"] }))["Data"];
+        (await Call("Events/GetEventById", new { agencyEventId = (string)(await Unit(token))["CurrentEventId"] }, token))["Data"];
 
     [Fact]
     public async Task EventTypesOfTheAgencyWithSubtypes()
@@ -39,7 +39,8 @@ public class EventsTests
         var dispatched = (await Call("Events/GetDispatchedEvents", new { }, token))["Data"].AsArray();
         Assert.Contains((string)created["Id"], dispatched.Select(e => (string)e["Id"]));
         Assert.DoesNotContain("1001", dispatched.Select(e => (string)e["Id"]));
-        Assert.Null((await Call("Events/GetEventById", new { agencyEventId = "999999" }))["Data"]);
+        Assert.Null((await Call("Events/GetEventById", new { agencyEventId = "999999" }, token))["Data"]);
+        Assert.Equal("Token inválido", (string)(await Send("Events/GetEventById", new { agencyEventId = (string)created["Id"] })).Body["Message"]);
     }
 
     [Fact]
@@ -80,7 +81,7 @@ public class EventsTests
         await Call("Events/AddComments", new { comments = "Paciente consciente" }, token);
         await Call("Events/CloseEvent", new { dispositionCode = "REM", comments = "Removida ao HC" }, token);
         var closed = (await Call("Events/GetDispatchedEvents", new { }, token))["Data"].AsArray().Last();
-        closed = (await Call("Events/GetEventById", new { agencyEventId = (string)closed["Id"] }))["Data"];
+        closed = (await Call("Events/GetEventById", new { agencyEventId = (string)closed["Id"] }, token))["Data"];
         Assert.False((bool)closed["IsOpen"]);
         Assert.Equal("REM", (string)closed["DispositionCode"]);
         Assert.Equal(["USA11:Paciente consciente", "USA11:Removida ao HC"], closed["Comments"].AsArray().Select(c => (string)c["UnitId"] + ":" + (string)c["Text"]));
@@ -90,7 +91,7 @@ public class EventsTests
         await Call("Events/CreateEvent", NewEvent(-23.0), token);
         string returned = (string)(await Unit(token))["CurrentEventId"];
         await Call("Events/ReturnEvent", new { comments = "Avaria" }, token);
-        var agencyEvent = (await Call("Events/GetEventById", new { agencyEventId = returned }))["Data"];
+        var agencyEvent = (await Call("Events/GetEventById", new { agencyEventId = returned }, token))["Data"];
         Assert.True((bool)agencyEvent["IsOpen"]);
         Assert.Equal("Avaria", (string)agencyEvent["Comments"][0]["Text"]);
         Assert.Null((string)(await Unit(token))["CurrentEventId"]);

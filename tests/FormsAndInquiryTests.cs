@@ -38,8 +38,9 @@ public class FormsAndInquiryTests
     [Fact]
     public async Task Searches()
     {
+        string token = await SignIn();
         async Task<List<string>> Find(string operation, object body, string field) =>
-            (await Call("Inquiry/" + operation, body))["Data"]["Records"].AsArray().Select(r => (string)r[field]).ToList();
+            (await Call("Inquiry/" + operation, body, token))["Data"]["Records"].AsArray().Select(r => (string)r[field]).ToList();
         Assert.Equal(["Fiat Uno"], await Find("FindVehicle", new { plate = "abc1d23" }, "Model"));
         Assert.Empty(await Find("FindVehicle", new { plate = "ABC1D2" }, "Model"));
         Assert.Equal(["Mandado de prisão em aberto"], await Find("FindPerson", new { name = "prates" }, "Situation"));
@@ -47,12 +48,17 @@ public class FormsAndInquiryTests
         Assert.Empty(await Find("FindPerson", new { identification = "12345678" }, "Name"));
         Assert.Equal(["CDP Belém"], await Find("FindArrested", new { name = "NUNES" }, "Prison"));
         Assert.Equal(["José Ferreira"], await Find("FindArrested", new { nickname = "faca" }, "Name"));
+        foreach (var (operation, body) in new (string, object)[] { ("FindVehicle", new { plate = "ABC1D23" }), ("FindPerson", new { name = "prates" }), ("FindArrested", new { name = "NUNES" }) })
+        {
+            Assert.Equal("Token inválido", (string)(await Send("Inquiry/" + operation, body)).Body["Message"]);
+        }
     }
 
     [Fact]
     public async Task SearchWithBothOrNeitherInputIsInvalid()
     {
-        Assert.Equal(5, (int)(await Call("Inquiry/FindPerson", new { name = "Carlos", identification = "123456789" }))["ResultCode"]);
-        Assert.Equal(5, (int)(await Call("Inquiry/FindArrested", new { }))["ResultCode"]);
+        string token = await SignIn();
+        Assert.Equal(5, (int)(await Call("Inquiry/FindPerson", new { name = "Carlos", identification = "123456789" }, token))["ResultCode"]);
+        Assert.Equal(5, (int)(await Call("Inquiry/FindArrested", new { }, token))["ResultCode"]);
     }
 }

@@ -8,12 +8,13 @@ public class SecurityTests
     [Fact]
     public async Task EachOfTheSevenServicesAnswers()
     {
+        string token = await SignIn();
         Assert.Equal(1, (int)(await Call("Security/Authenticate", new { }))["ResultCode"]);
         Assert.Equal(1, (int)(await Call("Common/ValidateIMEI", new { }))["ResultCode"]);
         Assert.Equal(1, (int)(await Call("Credentials/Logon", new { }))["ResultCode"]);
-        Assert.Equal("1001", (string)(await Call("Events/GetEventById", new { agencyEventId = "1001" }))["Data"]["Id"]);
+        Assert.Equal("1001", (string)(await Call("Events/GetEventById", new { agencyEventId = "1001" }, token))["Data"]["Id"]);
         Assert.Equal("Teste OK", (string)(await Call("FormHandler/TestFormPassing", new { form = new { } }))["Data"]);
-        Assert.Equal(5, (int)(await Call("Inquiry/FindVehicle", new { plate = " " }))["ResultCode"]);
+        Assert.Equal(5, (int)(await Call("Inquiry/FindVehicle", new { plate = " " }, token))["ResultCode"]);
         Assert.Equal("Token inválido", (string)(await Send("Units/GetUnit", new { })).Body["Message"]);
     }
 

@@ -71,7 +71,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         {
             Entities.Credentials credentials = MobileToken.RequestTokenData<Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
 
-            // Any failure is logged, and the client still receives a success Result.
+            // Any failure is logged, and the client receives InvalidRequest.
             try
             {
                logger.DebugFormat("Updating unit position - MDT: {0} | Lat: {1} | Lon: {2}", credentials.MdtId, latitude, longitude);
@@ -97,9 +97,8 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
             }
             catch (Exception e)
             {
-                // Logs only the inner exception, so an exception that has no inner exception is
-                // logged as empty.
-                logger.ErrorFormat("Falha ao atualizar posição da unidade {0}: {1}", credentials.UnitId, e.InnerException);
+                logger.ErrorFormat("Falha ao atualizar posição da unidade {0}: {1}", credentials.UnitId, e);
+                return new Result(ResultCode.InvalidRequest);
             }
 
             return new Result();

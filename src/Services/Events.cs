@@ -35,6 +35,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<AgencyEvent> GetEventById(string agencyEventId)
         {
+            MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             logger.DebugFormat("Getting Event Data: {0}", agencyEventId);
             AgencyEvent evento = MobileInteroperabilityController.Instance.EventsCommands.GetAgencyEvent(agencyEventId, true);
             return new Result<AgencyEvent>(evento);
@@ -43,7 +44,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result CloseEvent(string dispositionCode, string comments)
         {
             DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            logger.InfoFormat("Closing event for Unit {0} with following comments: ", credentials.UnitId, comments);
+            logger.InfoFormat("Closing event for Unit {0} with following comments: {1}", credentials.UnitId, comments);
             MobileInteroperabilityController.Instance.EventsCommands.Close(credentials, dispositionCode, comments);
             return new Result();
         }
@@ -106,8 +107,8 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
             SMobileResponderSettings settings = SMobileResponderSection.GetSection();
             if (settings.Map.LocationOffset != null)
             {
-                latitude = latitude + settings.Map.LocationOffset.Latitude;
-                longitude = longitude + settings.Map.LocationOffset.Longitude;
+                lat += settings.Map.LocationOffset.Latitude;
+                lon += settings.Map.LocationOffset.Longitude;
             }
 
 
@@ -132,8 +133,8 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
             SMobileResponderSettings settings = SMobileResponderSection.GetSection();
             if (settings.Map.LocationOffset != null)
             {
-                latitude = latitude + settings.Map.LocationOffset.Latitude;
-                longitude = longitude + settings.Map.LocationOffset.Longitude;
+                lat += settings.Map.LocationOffset.Latitude;
+                lon += settings.Map.LocationOffset.Longitude;
             }
 
 

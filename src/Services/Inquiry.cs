@@ -26,6 +26,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<InquiryResult> FindVehicle(string plate)
         {
+            MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             try
             {
                 if (string.IsNullOrWhiteSpace(plate))
@@ -46,6 +47,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<InquiryResult> FindPerson(string name, string identification)
         {
+            MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             try
             {
                 if (string.IsNullOrWhiteSpace(name) &&
@@ -82,6 +84,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
 
         public Result<InquiryResult> FindArrested(string name, string nickname)
         {
+            MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
             try
             {
                 if (string.IsNullOrWhiteSpace(name) &&

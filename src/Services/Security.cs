@@ -94,7 +94,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
                 logger.WarnFormat("SignIn failed - Version {0} is not supported", versionId);
                 // The new version number and the configured update description are joined with
                 // ";", for example "Nova versão: 2.1;" followed by the description text.
-                return new Result<AccessData>(ResultCode.UpdateRequired, string.Format("Nova versão: {0};" + settings.DescriptionUpdate, settings.MobileVersion), null);
+                return new Result<AccessData>(ResultCode.UpdateRequired, string.Format("Nova versão: {0};{1}", settings.MobileVersion, settings.DescriptionUpdate), null);
             }
 
             // A fresh, unauthenticated credentials object is attached to the new token.
