@@ -114,7 +114,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<Unit> GetUnit() 
         {
             DataContracts.Entities.Credentials credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            Unit unit = MobileInteroperabilityController.Instance.UnitsCommands.GetUnit(credentials, (string)null);
+            Unit unit = MobileInteroperabilityController.Instance.UnitsCommands.GetUnit(credentials, null);
             logger.DebugFormat("Forced Unit Data Updated: Unit {0} returned data. ", credentials.UnitId); 
             return new Result<Unit>(unit);
         }
