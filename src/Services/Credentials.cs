@@ -38,8 +38,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         /// <param name = "unitId">The unit id.</param>
         /// <param name = "phone">The phone.</param>
         /// <returns></returns>
-        public global::SelvaRia.PublicSafety.MobileResponder.DataContracts.Result<Entities.Unit>
-        Logon(string imei, string username, string password, string unitId, string phone)
+        public Result<Entities.Unit> Logon(string imei, string username, string password, string unitId, string phone)
         {
             logger.InfoFormat("Logon - IMEI: {0} | Username: {1} | Unit: {2}", imei, username, unitId);
 
@@ -83,7 +82,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
             return Business.MobileInteroperabilityController.Instance.UnitsCommands.GetUnit(credentials);
         }
 
-        public global::SelvaRia.PublicSafety.MobileResponder.DataContracts.Result<Unit> ChangeUser(string imei, string username, string password, string unitId, string phone)
+        public Result<Unit> ChangeUser(string imei, string username, string password, string unitId, string phone)
         {
             // The log line reads "Logon", so ChangeUser calls cannot be told apart from logons in
             // the log.
