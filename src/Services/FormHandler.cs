@@ -29,9 +29,9 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<HospitalRegion>> GetHospitalRegions()
         {
             //Verifica token
-            var unit = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            var hospitalRegions = MobileInteroperabilityController.Instance.FormHandlerCommands.GetHospitalRegions(unit);
-            logger.InfoFormat("Get Hospitals Regions for unit {0} returned {1} results", unit, hospitalRegions.Count);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var hospitalRegions = MobileInteroperabilityController.Instance.FormHandlerCommands.GetHospitalRegions(credentials);
+            logger.InfoFormat("Get Hospitals Regions for unit {0} returned {1} results", credentials, hospitalRegions.Count);
 
             return new Result<List<HospitalRegion>>(hospitalRegions);
         }
@@ -39,9 +39,9 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<Hospital>> GetHospitals()
         {
             //Recupera as credenciais para verificar o token
-            var unit = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            var hospitals = MobileInteroperabilityController.Instance.FormHandlerCommands.GetHospitals(unit);
-            logger.InfoFormat("Get Hospitals for unit {0} returned {1} results", unit, hospitals.Count);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var hospitals = MobileInteroperabilityController.Instance.FormHandlerCommands.GetHospitals(credentials);
+            logger.InfoFormat("Get Hospitals for unit {0} returned {1} results", credentials, hospitals.Count);
 
             return new Result<List<Hospital>>(hospitals);
         }
@@ -49,9 +49,9 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<RefuseReason>> GetRefuseReasons()
         {
             //Verifica token
-            var unit = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            var refuseReasons = MobileInteroperabilityController.Instance.FormHandlerCommands.GetRefuseReasons(unit);
-            logger.InfoFormat("Get Refuse Reasons for unit {0} returned {1} results", unit, refuseReasons.Count);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var refuseReasons = MobileInteroperabilityController.Instance.FormHandlerCommands.GetRefuseReasons(credentials);
+            logger.InfoFormat("Get Refuse Reasons for unit {0} returned {1} results", credentials, refuseReasons.Count);
 
             return new Result<List<RefuseReason>>(refuseReasons);
         }
@@ -59,9 +59,9 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<Disposition>> GetDispositions()
         {
             //Verifica token
-            var unit = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            var dispositionReasons = MobileInteroperabilityController.Instance.FormHandlerCommands.GetDispositions(unit);
-            logger.InfoFormat("Get Dispositions for unit {0} returned {1} results", unit, dispositionReasons.Count);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var dispositionReasons = MobileInteroperabilityController.Instance.FormHandlerCommands.GetDispositions(credentials);
+            logger.InfoFormat("Get Dispositions for unit {0} returned {1} results", credentials, dispositionReasons.Count);
 
             return new Result<List<Disposition>>(dispositionReasons);
         }
@@ -69,9 +69,9 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<List<ActionTakenPicklist>> GetActionsTaken()
         {
             //Verifica token
-            var unit = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
-            var actionsTaken = MobileInteroperabilityController.Instance.FormHandlerCommands.GetActionsTaken(unit);
-            logger.InfoFormat("Get Action Taken for unit {0} returned {1} results", unit, actionsTaken.Count);
+            var credentials = MobileToken.RequestTokenData<DataContracts.Entities.Credentials>(WebOperationContext.Current.IncomingRequest.Headers["Token"]);
+            var actionsTaken = MobileInteroperabilityController.Instance.FormHandlerCommands.GetActionsTaken(credentials);
+            logger.InfoFormat("Get Action Taken for unit {0} returned {1} results", credentials, actionsTaken.Count);
 
             return new Result<List<ActionTakenPicklist>>(actionsTaken);
         }
