@@ -98,9 +98,7 @@ namespace SelvaRia.PublicSafety.MobileResponder.Services
         public Result<String> TestFormPassing(Form form)
         {
             logger.InfoFormat("Testing form receive method...");
-            string teste = "Teste OK";
-
-            return new Result<string>(teste);
+            return new Result<string>("Teste OK");
         }
         #endregion
     }
