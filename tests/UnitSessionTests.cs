@@ -4,7 +4,7 @@ using static SelvaRia.PublicSafety.MobileResponder.Tests.Api;
 namespace SelvaRia.PublicSafety.MobileResponder.Tests;
 
 /// <summary>
-/// Common, Credentials and Units jobs; each test works on seed units of its own.
+/// The Common, Credentials and Units services; each test works on seed units of its own.
 /// </summary>
 public class UnitSessionTests
 {
